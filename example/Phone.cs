@@ -32,13 +32,14 @@ public class Phone
     /// <summary>
     /// Taps the first visible Button, or Label with a tap gesture, whose text is the given one.
     /// </summary>
-    public void Tap(string text)
+    public bool Tap(string text)
     {
-        var view = Visible(Page).First(view => Text(view) == text && (view is Button || Taps(view).Any()));
+        var view = Visible(Page).FirstOrDefault(view => Text(view) == text && (view is Button || Taps(view).Any()));
         if (view is Button button)
             ((IButtonController)button).SendClicked();
-        else
+        else if (view != null)
             Taps(view).First().Command?.Execute(Taps(view).First().CommandParameter);
+        return view != null;
     }
 
     /// <summary>

@@ -8,7 +8,8 @@ while (Console.ReadLine() is { } line)
     switch (command)
     {
         case "tap":
-            phone.Tap(rest);
+            if (!phone.Tap(rest))
+                Console.WriteLine($"Nothing to tap: {rest}");
             break;
         case "type":
             var number = rest.Split(' ', 2);

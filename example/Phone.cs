@@ -37,8 +37,8 @@ public class Phone
         var view = Visible(Page).FirstOrDefault(view => Text(view) == text && (view is Button || Taps(view).Any()));
         if (view is Button button)
             ((IButtonController)button).SendClicked();
-        else if (view != null)
-            Taps(view).First().Command?.Execute(Taps(view).First().CommandParameter);
+        else if (view != null && Taps(view).First() is var tap)
+            tap.Command?.Execute(tap.CommandParameter);
         return view != null;
     }
 

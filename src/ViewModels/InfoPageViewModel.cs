@@ -134,7 +134,8 @@ public class InfoPageViewModel : INotifyPropertyChanged
 
     void Receive(byte[] data)
     {
-        MainThread.BeginInvokeOnMainThread(() => IsReadyToPrint = true);
+        if (!isReadyToPrint)
+            MainThread.BeginInvokeOnMainThread(() => IsReadyToPrint = true);
         foreach (var b in data)
         {
             if (b != '\n')
@@ -160,8 +161,7 @@ public class InfoPageViewModel : INotifyPropertyChanged
                 return;
             readings[name] = number;
             OnPropertyChanged(name);
-            if (pinned is var (first, second))
-                floatingWindow.UpdateValues(Reading(first), Reading(second));
+            UpdatePinned();
         }
         else if (UnitNames.Contains(name))
         {
@@ -188,8 +188,14 @@ public class InfoPageViewModel : INotifyPropertyChanged
                 return;
             pinned = (FirstParameterName, name);
             floatingWindow.ShowFloatingWindow(FirstParameterName, name);
-            floatingWindow.UpdateValues(Reading(FirstParameterName), Reading(name));
+            UpdatePinned();
         }
+    }
+
+    void UpdatePinned()
+    {
+        if (pinned is var (first, second))
+            floatingWindow.UpdateValues(Reading(first), Reading(second));
     }
 
     void SetSelecting(bool first, bool second)

@@ -1,21 +1,3 @@
-#nullable disable
-using System;
-using Microsoft.Maui;
-using Microsoft.Maui.Controls;
-using Microsoft.Maui.Graphics;
-using Microsoft.Maui.Hosting;
-using Microsoft.Maui.Layouts;
-using Microsoft.Maui.Media;
-using Microsoft.Maui.Storage;
-using Microsoft.Maui.ApplicationModel;
-using Microsoft.Maui.ApplicationModel.DataTransfer;
-using Microsoft.Maui.Controls.PlatformConfiguration;
-using Microsoft.Maui.Graphics.Platform;
-using Microsoft.Maui.Platform;
-using System.Text.Json;
-using Microsoft.Maui.Controls.Shapes;
-using System.Threading.Tasks;
-
 namespace MPGuinoBlue.Services;
 
 /// <summary>

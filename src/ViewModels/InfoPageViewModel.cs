@@ -41,7 +41,7 @@ public class InfoPageViewModel : INotifyPropertyChanged
         TankCommand = new Command(() => Send("reset=tank"));
         Disconnect = new Command(async () =>
         {
-            DiscPrinter();
+            DisconnectDevice();
             await Navigation.PopAsync();
         });
         SettingCommand = new Command(() => Navigation.PushAsync(new SettingsPage(this)));
@@ -116,7 +116,7 @@ public class InfoPageViewModel : INotifyPropertyChanged
     /// <summary>
     /// Ends the notifications, hides the floating window and disconnects; the caller navigates.
     /// </summary>
-    public void DiscPrinter()
+    public void DisconnectDevice()
     {
         notifications?.Dispose();
         notifications = null;

@@ -12,7 +12,7 @@ public partial class InfoPage : ContentPage
     }
 
     /// <summary>
-    /// Hardware back does not run the Back button's command, so DiscPrinter is called here instead.
+    /// Hardware back does not run the Back button's command, so DisconnectDevice is called here instead.
     /// </summary>
     protected override bool OnBackButtonPressed()
     {
@@ -20,7 +20,7 @@ public partial class InfoPage : ContentPage
         // still proceeds.
         if (BindingContext is InfoPageViewModel viewModel)
         {
-            viewModel.DiscPrinter(); // Ensure DiscPrinter is called before navigating back
+            viewModel.DisconnectDevice(); // Ensure DisconnectDevice is called before navigating back
         }
         return false; // Allow the default back navigation behavior
     }
